@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using vdrawControl;
+using static vdrawWpfControlLibrary.vdrawControl;
 
 namespace vdrawWpfControlLibrary
 {

@@ -1,5 +1,5 @@
 using System.IO;
-using vdrawControl;
+using static vdrawWpfControlLibrary.vdrawControl;
 namespace vdrawWpfControlLibrary
 {
     /// <summary>
