@@ -31,7 +31,7 @@ namespace VectorDraw.Professional.vdObjects
 
         public vdLayout ActiveLayOut { get; private set; }
         public RenderProperties GlobalRenderProperties { get; } = new RenderProperties();
-        public double MouseWheelZoomScale { get; set; } = 1.2;
+        public double MouseWheelZoomScale { get; } = 1.2;
 
         public vdRender ActiveRender
         {

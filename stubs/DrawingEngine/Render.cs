@@ -22,14 +22,14 @@ namespace VectorDraw.Render
 
         public int Width { get; set; }
         public int Height { get; set; }
-        public Point UpperLeft { get; set; }
+        public Point UpperLeft { get; }
         public gPoint ViewCenter { get; set; } = new gPoint();
         public double ViewSize { get; set; } = 100;
         public Matrix CurrentMatrix { get; set; } = new Matrix();
         /// <summary>
         /// The stand-in keeps no figures, so the extents are the empty box at the origin.
         /// </summary>
-        public Box DrawingExtents { get; set; } = new Box(new gPoint(), new gPoint());
+        public Box DrawingExtents { get; } = new Box(new gPoint(), new gPoint());
 
         public double PixelSize
         {
@@ -121,6 +121,6 @@ namespace VectorDraw.Render
     /// </summary>
     public class RenderProperties
     {
-        public int PickSize { get; set; } = 5;
+        public int PickSize { get; } = 5;
     }
 }
