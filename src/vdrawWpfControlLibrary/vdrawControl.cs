@@ -194,11 +194,19 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
     }
 
     /// <summary>
-    /// Unloading detaches the timer and window handlers so the window does not keep this control
-    /// alive; Loaded attaches them again.
+    /// Unloading detaches the timer, window, canvas and document handlers so the window does not
+    /// keep this control alive and they are not attached twice; Loaded attaches them again.
     /// </summary>
     void vdrawControl_Unloaded(object sender, RoutedEventArgs e)
     {
+        mCanvas.MouseMove -= new MouseEventHandler(vdraw_MouseMove);
+        mCanvas.MouseDown -= new MouseButtonEventHandler(vdraw_MouseDown);
+        mCanvas.MouseUp -= new MouseButtonEventHandler(vdraw_MouseUp);
+        mCanvas.MouseLeave -= new MouseEventHandler(vdraw_MouseLeave);
+        mCanvas.MouseWheel -= new MouseWheelEventHandler(vdraw_MouseWheel);
+        mCanvas.Drop -= new DragEventHandler(cImage_Drop);
+        document.OnAfterNewDocument -= new vdDocument.AfterNewDocument(document_OnAfterNewDocument);
+        document.OnAfterOpenDocument -= new vdDocument.AfterOpenDocument(document_OnAfterOpenDocument);
         dispatcherTimer.Tick-=new EventHandler(dispatcherTimer_Tick);
         dispatcherTimer.Stop();
         if (window != null)
@@ -328,13 +336,17 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
         // rendering.
         if (mCanvas.Width == 0 || mCanvas.Height == 0) 
         { 
+            if (bmp != null)
+                bmp.Dispose();
             bmp = null; 
             return; 
         }
         // The bitmap is reused while the canvas size is unchanged and reallocated only when the
-        // size changes, truncating fractional sizes to whole pixels.
+        // size changes, truncating fractional sizes to whole pixels; the old one is disposed.
         if (bmp == null || bmp.Width != (int)mCanvas.Width || bmp.Height != (int)mCanvas.Height) 
         { 
+            if (bmp != null)
+                bmp.Dispose();
             bmp = new System.Drawing.Bitmap((int)mCanvas.Width, (int)mCanvas.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb); 
         }
     }
@@ -556,7 +568,7 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
             if (mSelectRect != null && !VectorDraw.Geometry.Globals.AreEqualLength(mSelectRect.Width, 0) &&    !VectorDraw.Geometry.Globals.AreEqualLength(mSelectRect.Height, 0))
             {
                 //create your selection rectangle at world coordinates
-                ClearSelection(false);
+                ClearSelection(true);
                 VectorDraw.Geometry.Box selbox = new VectorDraw.Geometry.Box(new VectorDraw.Geometry.gPoint(Canvas.GetLeft(mSelectRect), Canvas.GetTop(mSelectRect)), new VectorDraw.Geometry.gPoint(Canvas.GetLeft(mSelectRect) + mSelectRect.Width, Canvas.GetTop(mSelectRect) + mSelectRect.Height));
                 VectorDraw.Geometry.gPoints selpoints = new VectorDraw.Geometry.gPoints(); selpoints.AddRange(selbox);
                 // The box corners are in canvas pixels and are turned into view coordinates before
