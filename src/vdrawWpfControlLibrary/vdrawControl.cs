@@ -132,25 +132,25 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
 
         // Only a non-null drawing with model data is loaded; otherwise the current document is
         // left as it is.
-        IDrawing zov = e.NewValue as IDrawing;
-        if (zov == null || zov.ModelData==null)
+        IDrawing drawing = e.NewValue as IDrawing;
+        if (drawing == null || drawing.ModelData==null)
             return;
 
         // The stream is rewound when it can be, so a stream already read once is loaded from its
         // start again.
-        if (zov.ModelData.CanSeek)
-            zov.ModelData.Seek(0, System.IO.SeekOrigin.Begin);
+        if (drawing.ModelData.CanSeek)
+            drawing.ModelData.Seek(0, System.IO.SeekOrigin.Begin);
         bool redraw = false;
-        switch (zov.DrawingType)
+        switch (drawing.DrawingType)
         {
             case DrawingStreamTypeEnum.VDML:
-                redraw=d.document.LoadFromMemory(zov.ModelData, false);
+                redraw=d.document.LoadFromMemory(drawing.ModelData, false);
                 break;  
             case DrawingStreamTypeEnum.VDCL:
-                redraw=d.document.LoadFromMemory(zov.ModelData, true);
+                redraw=d.document.LoadFromMemory(drawing.ModelData, true);
                 break;
             case DrawingStreamTypeEnum.DXF:
-                redraw = vdDXF.vdDXFopen.LoadFromStream(d.document, zov.ModelData);
+                redraw = vdDXF.vdDXFopen.LoadFromStream(d.document, drawing.ModelData);
                 break;
         }
 
