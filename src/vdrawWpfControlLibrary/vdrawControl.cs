@@ -204,7 +204,7 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
         mCanvas.MouseUp -= new MouseButtonEventHandler(vdraw_MouseUp);
         mCanvas.MouseLeave -= new MouseEventHandler(vdraw_MouseLeave);
         mCanvas.MouseWheel -= new MouseWheelEventHandler(vdraw_MouseWheel);
-        mCanvas.Drop -= new DragEventHandler(cImage_Drop);
+        mCanvas.Drop -= new DragEventHandler(vdraw_Drop);
         document.OnAfterNewDocument -= new vdDocument.AfterNewDocument(document_OnAfterNewDocument);
         document.OnAfterOpenDocument -= new vdDocument.AfterOpenDocument(document_OnAfterOpenDocument);
         dispatcherTimer.Tick-=new EventHandler(dispatcherTimer_Tick);
@@ -226,7 +226,7 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
         mCanvas.MouseLeave += new MouseEventHandler(vdraw_MouseLeave);
         mCanvas.MouseWheel += new MouseWheelEventHandler(vdraw_MouseWheel);
 
-        mCanvas.Drop += new DragEventHandler(cImage_Drop);
+        mCanvas.Drop += new DragEventHandler(vdraw_Drop);
         document.OnAfterNewDocument += new vdDocument.AfterNewDocument(document_OnAfterNewDocument);
         document.OnAfterOpenDocument += new vdDocument.AfterOpenDocument(document_OnAfterOpenDocument);
 
@@ -266,7 +266,7 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
             mCanvas.MouseUp-=new MouseButtonEventHandler(vdraw_MouseUp);
             mCanvas.MouseLeave-=new MouseEventHandler(vdraw_MouseLeave);
             mCanvas.MouseWheel-=new MouseWheelEventHandler(vdraw_MouseWheel);
-            mCanvas.Drop-=new DragEventHandler(cImage_Drop);
+            mCanvas.Drop-=new DragEventHandler(vdraw_Drop);
         }
 
         // The document handlers are removed before the component is disposed, while the document
@@ -842,7 +842,7 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
         }
     }
 
-    void cImage_Drop(object sender, DragEventArgs e)
+    void vdraw_Drop(object sender, DragEventArgs e)
     {
 
         if (!mOpenDrawingWhenDrop)
