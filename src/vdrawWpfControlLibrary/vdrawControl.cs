@@ -371,7 +371,7 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
             EnsureBitmap();
             if (bmp != null)
             {
-                var c = this.Cursor;
+                var oldCursor = this.Cursor;
                 this.Cursor = Cursors.Wait;
                 // Only a solid brush has a single colour to hand to the layout; any other
                 // background leaves the layout's own colour in place.
@@ -392,11 +392,11 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
                 // The stride is passed through unchanged so each row of the WPF image lines up
                 // with the locked row of the bitmap, at 96 dpi so one pixel maps to one
                 // device-independent unit.
-                var a = System.Windows.Media.Imaging.BitmapSource.Create(bmp.Width, bmp.Height, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32, null, data.Scan0, data.Height * data.Stride, data.Stride);
+                var imageSource = System.Windows.Media.Imaging.BitmapSource.Create(bmp.Width, bmp.Height, 96.0, 96.0, System.Windows.Media.PixelFormats.Pbgra32, null, data.Scan0, data.Height * data.Stride, data.Stride);
                 bmp.UnlockBits(data);
-                ib.ImageSource = a;
+                ib.ImageSource = imageSource;
                 mCanvas.Background= ib;
-                this.Cursor = c;
+                this.Cursor = oldCursor;
             }
         }
     }
