@@ -716,8 +716,8 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
                 // Screen x is negated and y kept because screen y grows downward while the view
                 // moves opposite to the drag; the offset is scaled to drawing units by the pixel
                 // size.
-                VectorDraw.Geometry.gPoint pan_ViewCenter = new VectorDraw.Geometry.gPoint(-(newPoint.X - Pan_Point.X), (newPoint.Y - Pan_Point.Y));
-                document.ViewCenter = Pan_ViewCenter + (pan_ViewCenter * document.ActiveRender.PixelSize);
+                VectorDraw.Geometry.gPoint panOffset = new VectorDraw.Geometry.gPoint(-(newPoint.X - Pan_Point.X), (newPoint.Y - Pan_Point.Y));
+                document.ViewCenter = Pan_ViewCenter + (panOffset * document.ActiveRender.PixelSize);
                 Redraw();
             }
             else if (mActiveCommand == ActiveCommand.DynRotate)
@@ -728,29 +728,29 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
                 // circle tumbles and a press outside spins about the view axis.
                 double extent = 0.85d * Math.Min(vrender.Width, vrender.Height) / 2d;
 
-                double Ppp_x = -(Pan_Point.X - vrender.UpperLeft.X - vrender.Width / 2d) / extent;
-                double Ppp_y = (Pan_Point.Y - vrender.UpperLeft.Y - vrender.Height / 2d) / extent;
-                double VVV_x = -(newPoint.X - vrender.UpperLeft.X - vrender.Width / 2d) / extent;
-                double VVV_y = (newPoint.Y - vrender.UpperLeft.Y - vrender.Height / 2d) / extent;
+                double press_x = -(Pan_Point.X - vrender.UpperLeft.X - vrender.Width / 2d) / extent;
+                double press_y = (Pan_Point.Y - vrender.UpperLeft.Y - vrender.Height / 2d) / extent;
+                double current_x = -(newPoint.X - vrender.UpperLeft.X - vrender.Width / 2d) / extent;
+                double current_y = (newPoint.Y - vrender.UpperLeft.Y - vrender.Height / 2d) / extent;
 
 
-                     VectorDraw.Geometry.gPoint Ppp = new VectorDraw.Geometry.gPoint(Ppp_x, Ppp_y);
+                     VectorDraw.Geometry.gPoint pressPoint = new VectorDraw.Geometry.gPoint(press_x, press_y);
 
-                    VectorDraw.Geometry.gPoint VVV = new VectorDraw.Geometry.gPoint(VVV_x, VVV_y);
-                if (Math.Sqrt(Ppp_x * Ppp_x + Ppp_y * Ppp_y) <= 1)
+                    VectorDraw.Geometry.gPoint currentPoint = new VectorDraw.Geometry.gPoint(current_x, current_y);
+                if (Math.Sqrt(press_x * press_x + press_y * press_y) <= 1)
                 {
                     // The rotation axis is perpendicular to the drag direction, and the angle is
                     // half a turn times the normalized drag length: a drag of one radius turns the
                     // model 90 degrees.
-                    double d = VectorDraw.Geometry.gPoint.Distance2D(Ppp, VVV);
-                    VectorDraw.Geometry.Vector double_sidevector = new VectorDraw.Geometry.Vector(VectorDraw.Geometry.Globals.GetAngle(Ppp, VVV) + Math.PI * 0.5d);
+                    double d = VectorDraw.Geometry.gPoint.Distance2D(pressPoint, currentPoint);
+                    VectorDraw.Geometry.Vector sidevector = new VectorDraw.Geometry.Vector(VectorDraw.Geometry.Globals.GetAngle(pressPoint, currentPoint) + Math.PI * 0.5d);
 
                     VectorDraw.Geometry.Matrix newmat = new VectorDraw.Geometry.Matrix();
                     // Each move rebuilds the matrix from the state saved at press, so rotation
                     // does not accumulate error across mouse moves.
                     newmat.Multiply(DynRotate_curmat);
                     newmat.TranslateMatrix(DynRotate_org * -1);
-                    newmat.RotateAboutAxis(double_sidevector, -1 * beta * Math.PI * d / 2);
+                    newmat.RotateAboutAxis(sidevector, -1 * beta * Math.PI * d / 2);
                     newmat.TranslateMatrix(DynRotate_org);
                     vrender.CurrentMatrix = newmat;
 
@@ -758,9 +758,9 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
               
                 else
                 {
-                    double curent2dangle = VectorDraw.Geometry.Globals.GetAngle(new VectorDraw.Geometry.gPoint(), Ppp);
-                    double new2dangle = VectorDraw.Geometry.Globals.GetAngle(new VectorDraw.Geometry.gPoint(), VVV);
-                    double delta2dangle = new2dangle - curent2dangle;
+                    double press2dangle = VectorDraw.Geometry.Globals.GetAngle(new VectorDraw.Geometry.gPoint(), pressPoint);
+                    double new2dangle = VectorDraw.Geometry.Globals.GetAngle(new VectorDraw.Geometry.gPoint(), currentPoint);
+                    double delta2dangle = new2dangle - press2dangle;
                     // The angle change is wrapped into -pi..pi so crossing the negative x axis
                     // does not spin the view almost a full turn the other way.
                     if (Math.Abs(delta2dangle) > Math.PI)
