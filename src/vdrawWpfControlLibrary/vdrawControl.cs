@@ -471,16 +471,15 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
             VectorDraw.Geometry.gPoint pickPoint = null;
             double pickpointz = 1;
             //check if we have an entity exactly at specified pixel
-            System.Drawing.Point screenpoint = new System.Drawing.Point(p.X, p.Y);
             // The depth under the cursor is taken from the picked pixel when there is one;
             // otherwise the projected depth stays at 1.
-            pickPoint = inView.Render.GetPixel3dProjection(screenpoint, -1);
+            pickPoint = inView.Render.GetPixel3dProjection(p, -1);
             if (pickPoint != null)
             {
                 VectorDraw.Geometry.gPoint pickPointProjected = inView.Render.ProjectTransform(pickPoint, inView.Render.CurrentMatrix, projection);
                 pickpointz = pickPointProjected.z;
             }
-            VectorDraw.Geometry.gPoint projZoom = new VectorDraw.Geometry.gPoint(screenpoint.X, screenpoint.Y, pickpointz);
+            VectorDraw.Geometry.gPoint projZoom = new VectorDraw.Geometry.gPoint(p.X, p.Y, pickpointz);
             VectorDraw.Geometry.gPoint projViewCenter = new VectorDraw.Geometry.gPoint(inView.Render.UpperLeft.X + inView.Render.Width * 0.5, inView.Render.UpperLeft.Y + inView.Render.Height * 0.5, pickpointz);
             VectorDraw.Geometry.gPoint wzoom = inView.Render.UnProjectTransform(projZoom, null, projection);
             VectorDraw.Geometry.gPoint wViewCenter = inView.Render.UnProjectTransform(projViewCenter, null, projection);
@@ -489,12 +488,12 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
             // scale of 1.2 each notch is 0.2 of the depth to the origin.
             double deltaz = (e.Delta < 0 ? -1.0 : 1.0) * (document.MouseWheelZoomScale - 1);
 
-            double depthToOrigion = originworld.z - wzoom.z;
+            double depthToOrigin = originworld.z - wzoom.z;
             // The step is kept to at least 5% of the perspective depth so zooming keeps moving
             // when the cursor point sits at or past the origin depth.
-            if (depthToOrigion < 0.05 * perspectiveDepth)
-                depthToOrigion = perspectiveDepth * 0.05;
-            deltaz *= depthToOrigion;
+            if (depthToOrigin < 0.05 * perspectiveDepth)
+                depthToOrigin = perspectiveDepth * 0.05;
+            deltaz *= depthToOrigin;
             VectorDraw.Geometry.gPoint delta2d = wViewCenter - wzoom;
             double deltax = delta2d.x;
             double deltay = delta2d.y;
@@ -514,7 +513,7 @@ public partial class vdrawControl : System.Windows.Controls.UserControl , IDispo
                 VectorDraw.Geometry.gPoint pickPointProjected = inView.Render.ProjectTransform(pickPoint, mat, projection);
                 pickpointz = pickPointProjected.z;
             }
-            projZoom = new VectorDraw.Geometry.gPoint(screenpoint.X, screenpoint.Y, pickpointz);
+            projZoom = new VectorDraw.Geometry.gPoint(p.X, p.Y, pickpointz);
             projViewCenter = new VectorDraw.Geometry.gPoint(inView.Render.UpperLeft.X + inView.Render.Width * 0.5, inView.Render.UpperLeft.Y + inView.Render.Height * 0.5, pickpointz);
             wzoom = inView.Render.UnProjectTransform(projZoom, null, projection);
             wViewCenter = inView.Render.UnProjectTransform(projViewCenter, null, projection);
